@@ -1166,5 +1166,68 @@ namespace LootBox
 
             return result;
         }
+
+        // The world's network starts: the server loads the cfg files and syncs them. A broken cfg
+        // must not stop the world from starting.
+        [HarmonyPatch(typeof(ZNet), "Awake")]
+        private static class ZNet_Awake_Patch
+        {
+            private static void Postfix()
+            {
+                RegisterCfgRpc();
+                try
+                {
+                    TryInitializeCfgAuthority();
+                }
+                catch (Exception ex)
+                {
+                    LootBoxLogger.LogError($"Failed to load LootBox CFG at world start: {ex}");
+                }
+            }
+        }
+
+        // Each new ObjectDB gets the definitions applied to its prefabs.
+        [HarmonyPatch(typeof(ObjectDB), "Awake")]
+        private static class ObjectDB_Awake_Patch
+        {
+            private static void Postfix() => LoadLootBoxDefinitions();
+        }
+
+        [HarmonyPatch(typeof(Terminal), nameof(Terminal.InitTerminal))]
+        private static class Terminal_InitTerminal_Patch
+        {
+            private static void Postfix()
+            {
+                new Terminal.ConsoleCommand("lootbox_reload", "Reloads the LootBox cfg files and syncs them to clients.", (Terminal.ConsoleEvent)(args =>
+                {
+                    if (IsCfgAuthority())
+                    {
+                        try
+                        {
+                            ReloadCfgFromDiskAndSync();
+                            args.Context.AddString("LootBox CFG reloaded.");
+                        }
+                        catch (Exception ex)
+                        {
+                            LootBoxLogger.LogError($"Failed to reload LootBox CFG from console: {ex}");
+                            args.Context.AddString("LootBox CFG reload failed: " + ex.Message);
+                        }
+                    }
+                    else if (IsRemoteClientConnected())
+                    {
+                        // Only the server reads the files; it checks the sender against its own
+                        // admin list.
+                        if (!IsLocalPlayerAdmin())
+                        {
+                            args.Context.AddString("lootbox_reload is for admins only.");
+                            return;
+                        }
+
+                        ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.instance.GetServerPeerID(), RpcReloadCfgRequest, new ZPackage());
+                        args.Context.AddString("LootBox CFG reload requested from the server.");
+                    }
+                }));
+            }
+        }
     }
 }
