@@ -506,8 +506,7 @@ namespace LootBox
             item.m_variant = reward.Variant;
             item.m_crafterID = reward.CreatorId;
             item.m_crafterName = reward.CreatorName;
-            // The world level is narrowed to a byte to match the item data field.
-            item.m_worldLevel = (byte)Game.m_worldLevel;
+            item.m_worldLevel = Game.m_worldLevel;
 
             return item;
         }
