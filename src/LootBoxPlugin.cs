@@ -124,8 +124,7 @@ namespace LootBox
 
             for (int i = 0; i < lines.Length; i++)
             {
-                string rawLine = lines[i];
-                string line = rawLine.Trim();
+                string line = lines[i].Trim();
 
                 if (string.IsNullOrWhiteSpace(line))
                     continue;
@@ -1088,8 +1087,7 @@ namespace LootBox
 
             try
             {
-                ZRpc rpc = peer.m_rpc;
-                ISocket socket = rpc.GetSocket();
+                ISocket socket = peer.m_rpc.GetSocket();
                 if (socket == null)
                     return false;
 
@@ -1197,7 +1195,7 @@ namespace LootBox
         {
             private static void Postfix()
             {
-                new Terminal.ConsoleCommand("lootbox_reload", "Reloads the LootBox cfg files and syncs them to clients.", (Terminal.ConsoleEvent)(args =>
+                new Terminal.ConsoleCommand("lootbox_reload", "Reloads the LootBox cfg files and syncs them to clients.", args =>
                 {
                     if (IsCfgAuthority())
                     {
@@ -1225,7 +1223,7 @@ namespace LootBox
                         ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.instance.GetServerPeerID(), RpcReloadCfgRequest, new ZPackage());
                         args.Context.AddString("LootBox CFG reload requested from the server.");
                     }
-                }));
+                });
             }
         }
     }
